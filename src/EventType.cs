@@ -1,0 +1,7 @@
+public enum EventType
+{
+    ButtonEvent,
+    TobiiWearableSubscribe,
+    TobiiGazePoint,
+    TpbiiAdvanceData
+}

@@ -1,0 +1,6 @@
+using System;
+
+public class InputButtonArgs : EventArgs
+{
+    public InputKey key;
+}

@@ -1,0 +1,5 @@
+public enum Page
+{
+    one,
+    two
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class Parameter
+{
+    public double ipd;
+    public int appType;
+}

@@ -1,0 +1,6 @@
+public static class ProtoSocket
+{
+    public const string getAppType = "getAppType";
+    public const string getIpd = "getIpd";
+    public const string setIpd = "setIpd";
+}

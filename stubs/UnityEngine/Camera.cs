@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.Camera.
+namespace UnityEngine
+{
+    public class Camera : Component
+    {
+    }
+}
