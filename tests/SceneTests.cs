@@ -130,7 +130,7 @@ public class SceneTests : IDisposable
         var point = calibration.eyePointList[0];
         scene.Run("gaze 0 0 0 0.196 0 0.98");
         Until(() => point.sprite == calibration.HighSpr);
-        scene.Run("gaze 0 0 0 0.196 0 0.98");
+        Sample("gaze 0 0 0 0.196 0 0.98");
         Until(() => point.transform.localScale.x == 1.5f);
         Until(() => point.sprite == calibration.NormalSpr);
         Assert.Equal(1f, point.transform.localScale.x);

@@ -37,7 +37,7 @@ public class HeadsetService : IDisposable
                 }
             }
         }
-        catch (SocketException)
+        catch (Exception e) when (e is SocketException || e is InvalidOperationException)
         {
             // The listener was stopped.
         }
