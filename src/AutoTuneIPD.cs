@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using PimDeWitte.UnityMainThreadDispatcher;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -27,53 +28,57 @@ public class AutoTuneIPD : MonoBehaviour
 
     public void TobiiWearableSubscribeData(object sender, System.EventArgs args)
     {
-        TobiiWearableSubscribeArgs eventData = (TobiiWearableSubscribeArgs)args;
-
-        var left = eventData.data.left;
-        var right = eventData.data.right;
-        if (left.position_guide_validity == Tobii.StreamEngine.tobii_validity_t.TOBII_VALIDITY_VALID && right.position_guide_validity == Tobii.StreamEngine.tobii_validity_t.TOBII_VALIDITY_VALID)
+        // Samples come from the tracker thread, so they are handled on the main thread.
+        UnityMainThreadDispatcher.Instance().Enqueue(() =>
         {
-            getIpd();
+            TobiiWearableSubscribeArgs eventData = (TobiiWearableSubscribeArgs)args;
 
-
-            float leftX = left.position_guide_xy.x;
-            float leftY = left.position_guide_xy.y;
-            float rightX = right.position_guide_xy.x;
-            float rightY = right.position_guide_xy.y;
-
-
-            // Guide coordinates are normalised 0..1 with 0.5 centred. They are scaled by 20 around
-            // each eye's fixed offset, and y is flipped. For example, leftX 0.4 gives -2 - 23 =
-            // -25.
-            LeftEye.transform.localPosition = new Vector3((leftX - 0.5f) * 20f - 23f, (0.5f - leftY) * 20 - 10, 0);
-            RightEye.transform.localPosition = new Vector3((rightX - 0.5f) * 20f + 22f, (0.5f - rightY) * 20 - 10, 0);
-
-            float leftX2 = leftX - 0.5f;
-            float rightX2 = rightX - 0.5f;
-
-            // The eyes count as aligned when their normalised x positions differ by at most 0.1.
-            // From then on, setIpd sends nothing until OnEnable resets the flag.
-            if (System.Math.Abs(leftX2 - rightX2) <= 0.1)
+            var left = eventData.data.left;
+            var right = eventData.data.right;
+            if (left.position_guide_validity == Tobii.StreamEngine.tobii_validity_t.TOBII_VALIDITY_VALID && right.position_guide_validity == Tobii.StreamEngine.tobii_validity_t.TOBII_VALIDITY_VALID)
             {
-                autoIpdComplete = true;
-                return;
-            }
+                getIpd();
 
-            // The spacing is nudged by 1 mm per step, within 58..72 mm. The timer limits steps to
-            // about one per 0.1 s of frames, and each step resets it.
-            if ((leftX < 0.4 || rightX > 0.6) && ipd < 72 && timer > 0.1)
-            {
-                ipd++;
-                setIpd();
-                timer = 0;
+
+                float leftX = left.position_guide_xy.x;
+                float leftY = left.position_guide_xy.y;
+                float rightX = right.position_guide_xy.x;
+                float rightY = right.position_guide_xy.y;
+
+
+                // Guide coordinates are normalised 0..1 with 0.5 centred. They are scaled by 20 around
+                // each eye's fixed offset, and y is flipped. For example, leftX 0.4 gives -2 - 23 =
+                // -25.
+                LeftEye.transform.localPosition = new Vector3((leftX - 0.5f) * 20f - 23f, (0.5f - leftY) * 20 - 10, 0);
+                RightEye.transform.localPosition = new Vector3((rightX - 0.5f) * 20f + 22f, (0.5f - rightY) * 20 - 10, 0);
+
+                float leftX2 = leftX - 0.5f;
+                float rightX2 = rightX - 0.5f;
+
+                // The eyes count as aligned when their normalised x positions differ by at most 0.1.
+                // From then on, setIpd sends nothing until OnEnable resets the flag.
+                if (System.Math.Abs(leftX2 - rightX2) <= 0.1)
+                {
+                    autoIpdComplete = true;
+                    return;
+                }
+
+                // The spacing is nudged by 1 mm per step, within 58..72 mm, once the service has given
+                // the IPD. The timer limits steps to about one per 0.1 s of frames, and each step resets it.
+                if ((leftX < 0.4 || rightX > 0.6) && ipd > 0 && ipd < 72 && timer > 0.1)
+                {
+                    ipd++;
+                    setIpd();
+                    timer = 0;
+                }
+                if ((leftX > 0.6 || rightX < 0.4) && ipd > 58 && timer > 0.1)
+                {
+                    ipd--;
+                    setIpd();
+                    timer = 0;
+                }
             }
-            if ((leftX > 0.6 || rightX < 0.4) && ipd > 58 && timer > 0.1)
-            {
-                ipd--;
-                setIpd();
-                timer = 0;
-            }
-        }
+        });
     }
 
     private void Update()

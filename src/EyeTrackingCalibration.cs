@@ -51,11 +51,11 @@ public class EyeTrackingCalibration : MonoBehaviour
             if (eventData.data.gaze_direction_combined_validity == tobii_validity_t.TOBII_VALIDITY_VALID)
             {
                 // X is negated to move from tracker axes into Unity's left-handed camera space.
-                // The origin below is converted from mm to metres before it is transformed.
+                // The origin below is negated alike and converted from mm to metres before it is transformed.
                 var dir = new Vector3(-eventData.data.gaze_direction_combined_normalized_xyz.x, eventData.data.gaze_direction_combined_normalized_xyz.y, eventData.data.gaze_direction_combined_normalized_xyz.z);
                 dir = cam.transform.TransformDirection(dir);    // direction into point space
 
-                var startPos = new Vector3(eventData.data.gaze_origin_combined_mm_xyz.x, eventData.data.gaze_origin_combined_mm_xyz.y, eventData.data.gaze_origin_combined_mm_xyz.z);
+                var startPos = new Vector3(-eventData.data.gaze_origin_combined_mm_xyz.x, eventData.data.gaze_origin_combined_mm_xyz.y, eventData.data.gaze_origin_combined_mm_xyz.z);
                 startPos /= 1000f;
                 startPos = cam.transform.TransformPoint(startPos);
 

@@ -178,11 +178,14 @@ public class TobiiManager : MonoBehaviour
             if (connectionError != tobii_error_t.TOBII_ERROR_NO_ERROR)
             {
                 PiLog.i(instance, "tobi api failed with error:" + tobiiErrorMessage(connectionError));
-                TobiiWearableUnsubscribe();
-                TobiiGazeUnsubscribe();
+                lock (_deviceLock)
+                {
+                    TobiiWearableUnsubscribe();
+                    TobiiGazeUnsubscribe();
 
-                Interop.tobii_device_destroy(_device);
-                _device = IntPtr.Zero;
+                    Interop.tobii_device_destroy(_device);
+                    _device = IntPtr.Zero;
+                }
                 continue;
             }
             // We managed to ping it, let's enter the update loop
@@ -195,7 +198,10 @@ public class TobiiManager : MonoBehaviour
                 // This blocks until the device has data. Subscription callbacks fire on this
                 // thread during process_callbacks, not on Unity's main thread.
                 Interop.tobii_wait_for_callbacks(devices);
-                connectionError = Interop.tobii_device_process_callbacks(_device);
+                lock (_deviceLock)
+                {
+                    connectionError = Interop.tobii_device_process_callbacks(_device);
+                }
                 if (connectionError == tobii_error_t.TOBII_ERROR_CONNECTION_FAILED)
                 {
                     PiLog.i(instance, "Reconnecting...");
@@ -363,19 +369,25 @@ public class TobiiManager : MonoBehaviour
 
     public void TobiiAdvanceSubscribe()
     {
-        if (_device == IntPtr.Zero)
+        lock (_deviceLock)
         {
-            return;
-        }
+            if (_device == IntPtr.Zero)
+            {
+                return;
+            }
 
-        var subscribeError = Interop.tobii_wearable_advanced_data_subscribe(_device, AdvanceDataCallback);
-        PiLog.i(instance, "advanceSubscribeError:" + tobiiErrorMessage(subscribeError));
+            var subscribeError = Interop.tobii_wearable_advanced_data_subscribe(_device, AdvanceDataCallback);
+            PiLog.i(instance, "advanceSubscribeError:" + tobiiErrorMessage(subscribeError));
+        }
     }
 
     public void TobiiAdvanceUnsubscribe()
     {
-        var unsubscribeError = Interop.tobii_wearable_advanced_data_unsubscribe(_device);
-        PiLog.i(instance, "advanceUnsubscribeError:" + tobiiErrorMessage(unsubscribeError));
+        lock (_deviceLock)
+        {
+            var unsubscribeError = Interop.tobii_wearable_advanced_data_unsubscribe(_device);
+            PiLog.i(instance, "advanceUnsubscribeError:" + tobiiErrorMessage(unsubscribeError));
+        }
     }
 
     public bool TobiiCalibrationStart()
@@ -401,39 +413,48 @@ public class TobiiManager : MonoBehaviour
 
     public void TobiiCalibrationStop()
     {
-        if (_device == IntPtr.Zero)
+        lock (_deviceLock)
         {
-            return;
+            if (_device == IntPtr.Zero)
+            {
+                return;
+            }
+            PiLog.i(instance, "TobiiCalibrationStop start");
+            tobii_error_t error = Interop.tobii_calibration_stop(_device);
+            PiLog.i(instance, "TobiiCalibrationStop end");
+            PiLog.i(instance, "stopError:" + tobiiErrorMessage(error));
         }
-        PiLog.i(instance, "TobiiCalibrationStop start");
-        tobii_error_t error = Interop.tobii_calibration_stop(_device);
-        PiLog.i(instance, "TobiiCalibrationStop end");
-        PiLog.i(instance, "stopError:" + tobiiErrorMessage(error));
     }
 
     public void TobiiCalibrationCollectData(Vector3 pos)
     {
-        if (_device == IntPtr.Zero)
+        lock (_deviceLock)
         {
-            return;
+            if (_device == IntPtr.Zero)
+            {
+                return;
+            }
+            PiLog.i(instance, "TobiiCalibrationCollectData start");
+            tobii_error_t error = Interop.tobii_calibration_collect_data_3d(_device, pos.x, pos.y, pos.z);
+            PiLog.i(instance, "TobiiCalibrationCollectData end");
+            PiLog.i(instance, "collectDataError:" + tobiiErrorMessage(error));
         }
-        PiLog.i(instance, "TobiiCalibrationCollectData start");
-        tobii_error_t error = Interop.tobii_calibration_collect_data_3d(_device, pos.x, pos.y, pos.z);
-        PiLog.i(instance, "TobiiCalibrationCollectData end");
-        PiLog.i(instance, "collectDataError:" + tobiiErrorMessage(error));
     }
 
     public bool TobiiCalibrationApply()
     {
-        if (_device == IntPtr.Zero)
+        lock (_deviceLock)
         {
-            return false;
+            if (_device == IntPtr.Zero)
+            {
+                return false;
+            }
+            PiLog.i(instance, "TobiiCalibrationApply start");
+            tobii_error_t error = Interop.tobii_calibration_compute_and_apply(_device);
+            PiLog.i(instance, "TobiiCalibrationApply end");
+            PiLog.i(instance, "applyError:" + tobiiErrorMessage(error));
+            return error == tobii_error_t.TOBII_ERROR_NO_ERROR;
         }
-        PiLog.i(instance, "TobiiCalibrationApply start");
-        tobii_error_t error = Interop.tobii_calibration_compute_and_apply(_device);
-        PiLog.i(instance, "TobiiCalibrationApply end");
-        PiLog.i(instance, "applyError:" + tobiiErrorMessage(error));
-        return error == tobii_error_t.TOBII_ERROR_NO_ERROR;
     }
 
     /// <summary>
@@ -455,9 +476,12 @@ public class TobiiManager : MonoBehaviour
         if (_writable == tobii_lens_configuration_writable_t.TOBII_LENS_CONFIGURATION_WRITABLE)
         {
             tobii_error_t error = tobii_error_t.TOBII_ERROR_NO_ERROR;
-            if (_device != IntPtr.Zero)
+            lock (_deviceLock)
             {
-                error = Interop.tobii_set_lens_configuration(_device, ref configuration);
+                if (_device != IntPtr.Zero)
+                {
+                    error = Interop.tobii_set_lens_configuration(_device, ref configuration);
+                }
             }
             if (error != tobii_error_t.TOBII_ERROR_NO_ERROR)
             {
@@ -472,7 +496,10 @@ public class TobiiManager : MonoBehaviour
         // Clearing the flag and joining stops the pump before the device and API are destroyed.
         // The join can block until wait_for_callbacks returns.
         _processInBackground = false;
-        _backgroundThread.Join();
+        if (_backgroundThread.IsAlive)
+        {
+            _backgroundThread.Join();
+        }
 
         if (_device != IntPtr.Zero)
         {

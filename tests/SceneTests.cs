@@ -89,8 +89,8 @@ public class SceneTests : IDisposable
         Steps(2);
     }
 
-    // A tracker sample, once the screens' listeners have had it.
-    private void Sample(string command)
+    // A tracker sample, once the screens' listeners have had it, and the frames after it.
+    private void Sample(string command, int frames = 1)
     {
         using (var heard = new ManualResetEventSlim())
         {
@@ -100,6 +100,7 @@ public class SceneTests : IDisposable
             Assert.True(heard.Wait(5000));
             EventManager.GetInstance().RemoveListener(EventType.TobiiWearableSubscribe, listener);
         }
+        Steps(frames);
     }
 
     private string Log()
@@ -202,7 +203,10 @@ public class SceneTests : IDisposable
         Start();
         var autoTune = Panel("AUTO_TUNE_IPD").GetComponent<AutoTuneIPD>();
         scene.Run("panel AUTO_TUNE_IPD");
-        Sample("guide 0.3 0.5 0.7 0.5");
+        // Handled in the next frame, on the main thread.
+        Sample("guide 0.3 0.5 0.7 0.5", 0);
+        Assert.Equal(64, service.ipd);
+        Steps(1);
         Assert.Equal("64.0mm", autoTune.IPDText.text);
         Assert.Equal(65, service.ipd);
         Assert.Equal(-27f, autoTune.LeftEye.transform.localPosition.x, 3);
@@ -292,6 +296,11 @@ public class SceneTests : IDisposable
         Steps(5);
         Assert.Contains("getAppType dropped", Log());
         Assert.Null(scene.Shown);
+
+        // Without the service's IPD, auto tune takes no step.
+        scene.Run("panel AUTO_TUNE_IPD");
+        Sample("guide 0.3 0.5 0.7 0.5");
+        Assert.DoesNotContain("setIpd dropped", Log());
     }
 
     [Fact]
