@@ -25,7 +25,7 @@ public class LanguageManager
     /// <summary>
     /// Loads StreamingAssets/Language/&lt;language&gt;.txt, one key=value a line.
     /// </summary>
-    public void Pase()
+    public void Parse()
     {
         string path = Path.Combine(Application.streamingAssetsPath, "Language", Language + ".txt");
         if (!File.Exists(path))

@@ -217,7 +217,7 @@ public class TobiiManager : MonoBehaviour
         DOTween.logBehaviour = LogBehaviour.Verbose;
         instance = this;
         LanguageManager.GetInstance().GetLanguage();
-        LanguageManager.GetInstance().Pase();
+        LanguageManager.GetInstance().Parse();
     }
 
     void Update()

@@ -29,7 +29,7 @@ public class PartsTests
         var languages = LanguageManager.GetInstance();
         string folder = Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "Language")).FullName;
         File.WriteAllLines(Path.Combine(folder, languages.GetLanguage() + ".txt"), new[] { "title=Eye tracking", "note=a=b" });
-        languages.Pase();
+        languages.Parse();
         Assert.Equal("Eye tracking", languages.Texts["title"]);
         Assert.Equal("a=b", languages.Texts["note"]);
     }
