@@ -3,5 +3,5 @@ public enum EventType
     ButtonEvent,
     TobiiWearableSubscribe,
     TobiiGazePoint,
-    TpbiiAdvanceData
+    TobiiAdvanceData
 }

@@ -555,7 +555,7 @@ public class TobiiManager : MonoBehaviour
     [MonoPInvokeCallback(typeof(tobii_wearable_advanced_data_callback_t))]
     private static void AdvanceDataCallback(ref tobii_wearable_advanced_data_t data, nint user_data)
     {
-        EventManager.GetInstance().EventListener(EventType.TpbiiAdvanceData, instance,
+        EventManager.GetInstance().EventListener(EventType.TobiiAdvanceData, instance,
             new TobiiAdvanceDataArgs { data = data });
     }
 }

@@ -270,10 +270,10 @@ public class SceneTests : IDisposable
         Start();
         int advanced = 0;
         EventHandler listener = (sender, args) => advanced++;
-        EventManager.GetInstance().AddListener(EventType.TpbiiAdvanceData, listener);
+        EventManager.GetInstance().AddListener(EventType.TobiiAdvanceData, listener);
         scene.Manager.TobiiAdvanceSubscribe();
         Sample("guide 0.5 0.5 0.5 0.5");
-        EventManager.GetInstance().RemoveListener(EventType.TpbiiAdvanceData, listener);
+        EventManager.GetInstance().RemoveListener(EventType.TobiiAdvanceData, listener);
         Assert.Contains("advanceSubscribeError:TOBII_ERROR_INSUFFICIENT_LICENSE", Log());
         Assert.Equal(0, advanced);
     }
