@@ -20,7 +20,7 @@ public class AutoTuneIPD : MonoBehaviour
     private void OnEnable()
     {
         ProtoManager.Instance.AddDelegateToDic(ProtoSocket.getIpd, ShowIPD);
-        ProtoManager.Instance.AddDelegateToDic(ProtoSocket.setIpd, setIpd2);
+        ProtoManager.Instance.AddDelegateToDic(ProtoSocket.setIpd, SetIpdReply);
         EventManager.GetInstance().AddListener(EventType.TobiiWearableSubscribe, TobiiWearableSubscribeData);
         EventManager.GetInstance().AddListener(EventType.ButtonEvent, ButtonClick);
         autoIpdComplete = false;
@@ -52,12 +52,12 @@ public class AutoTuneIPD : MonoBehaviour
                 LeftEye.transform.localPosition = new Vector3((leftX - 0.5f) * 20f - 23f, (0.5f - leftY) * 20 - 10, 0);
                 RightEye.transform.localPosition = new Vector3((rightX - 0.5f) * 20f + 22f, (0.5f - rightY) * 20 - 10, 0);
 
-                float leftX2 = leftX - 0.5f;
-                float rightX2 = rightX - 0.5f;
+                float leftOffset = leftX - 0.5f;
+                float rightOffset = rightX - 0.5f;
 
                 // The eyes count as aligned when their normalised x positions differ by at most 0.1.
                 // From then on, setIpd sends nothing until OnEnable resets the flag.
-                if (System.Math.Abs(leftX2 - rightX2) <= 0.1)
+                if (System.Math.Abs(leftOffset - rightOffset) <= 0.1)
                 {
                     autoIpdComplete = true;
                     return;
@@ -145,7 +145,7 @@ public class AutoTuneIPD : MonoBehaviour
         RightTriangle.transform.localPosition = new Vector3(v + 10, -30, 0);
     }
 
-    private void setIpd2(Parameter parameter)
+    private void SetIpdReply(Parameter parameter)
     {
     }
 
