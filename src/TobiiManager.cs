@@ -465,9 +465,7 @@ public class TobiiManager : MonoBehaviour
     {
         ipd -= 3f;
 
-        tobii_lens_configuration_t configuration;
-
-        configuration = new tobii_lens_configuration_t();
+        var configuration = new tobii_lens_configuration_t();
         configuration.left_xyz = new TobiiVector3() { x = ipd / 2f, y = 0f, z = 0f };
         configuration.right_xyz = new TobiiVector3() { x = -ipd / 2f, y = 0f, z = 0f };
 
